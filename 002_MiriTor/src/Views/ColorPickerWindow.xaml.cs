@@ -1,0 +1,33 @@
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Media;
+using ColorPicker;
+
+namespace MiriTor.Views;
+
+public partial class ColorPickerWindow : Window
+{
+    public Color SelectedColor { get; private set; }
+
+    public ColorPickerWindow(Color initialColor)
+    {
+        InitializeComponent();
+
+        // PickerControl가 초기화된 후에 SelectedColor 설정
+        this.PickerControl.SelectedColor = initialColor;
+    }
+
+    private void OkButton_Click(object sender, RoutedEventArgs e)
+    {
+        Color chosen = this.PickerControl.SelectedColor;
+        SelectedColor = chosen;
+        DialogResult = true;
+        Close();
+    }
+
+    private void CancelButton_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = false;
+        Close();
+    }
+}
