@@ -19,6 +19,76 @@ namespace ByBitConnector.Models
         public string category { get; set; }
         public List<SpotInstrumentDTO> list { get; set; }
     }
+    public struct FuturesInstrumentDTO
+    {
+        public string symbol { get; set; }
+        public string contractType { get; set; }
+        public string status { get; set; }
+        public PriceFilter priceFilter { get; set; }
+        public LeverageFilter leverageFilter { get; set; }
+    }
+
+    public struct SpotInstrumentDTO
+    {
+        public string symbol { get; set; }
+        public string status { get; set; }
+        public PriceFilter priceFilter { get; set; }
+    }
+
+    /// <summary>
+    /// Envelope of every REST reply: retCode 0 is success and retMsg tells why otherwise.
+    /// </summary>
+    public struct ByBitCommonRespDto<T>
+    {
+        public int retCode { get; set; }
+        public string retMsg { get; set; }
+        public T result { get; set; }
+        public long time { get; set; }
+    }
+
+    /// <summary>
+    /// ByBit's time-in-force values; their names go on the wire.
+    /// </summary>
+    public enum OrderTimeInForce
+    {
+        GTC,
+        IOC,
+        FOK,
+        PostOnly
+    }
+
+    public static class Utilities
+    {
+        /// <summary>
+        /// ByBit's order statuses onto the shared one; an unknown status gives Unknown.
+        /// </summary>
+        public static OrderStatus GetStatus(string status)
+        {
+            switch (status)
+            {
+                case "Created": return OrderStatus.PendingNew;
+                case "New":
+                case "Untriggered":
+                case "Triggered": return OrderStatus.New;
+                case "PartiallyFilled": return OrderStatus.PartiallyFilled;
+                case "Filled": return OrderStatus.Filled;
+                case "Cancelled":
+                case "PartiallyFilledCanceled":
+                case "Deactivated": return OrderStatus.Canceled;
+                case "Rejected": return OrderStatus.Rejected;
+                default: return OrderStatus.Unknown;
+            }
+        }
+
+        /// <summary>
+        /// An empty or unknown value gives GTC, ByBit's default.
+        /// </summary>
+        public static TimeInForce GetTIF(string tif)
+        {
+            return System.Enum.TryParse(tif, out TimeInForce value) ? value : TimeInForce.GTC;
+        }
+    }
+
     public struct PriceFilter
     {
         public string minPrice { get; set; }
@@ -207,7 +277,7 @@ namespace ByBitConnector.Models
     {
         public string nextPageCursor { get; set; }
         public string category { get; set; }
-        public List<ByBitOrderRest> list { get; set; }
+        public List<ByBitOrder> list { get; set; }
         public long time { get; set; }
     }
 

@@ -18,6 +18,8 @@ namespace VirtualMarket
         /// </summary>
         public decimal Volume => (askVol != 0 && bidVol != 0) ? 0 : askVol + bidVol;
 
+        public EntryType Side => askVol != 0 ? EntryType.Offer : EntryType.Bid;
+
         public CombinedPriceLevel()
         {
             price = 0;

@@ -22,7 +22,7 @@ namespace VirtualMarket
         /// Number of increments from zero to the top band, e.g. start 101.50 with increment 0.05
         /// gives 2030.
         /// </summary>
-        public int TopIndex => (int)(_startPrice / _priceIncrement);
+        public int TopIndex => (int)(_startPrice / _priceIncrement + EPSILON);
 
         public MarketInfo Market { get; private set; }
 
@@ -83,7 +83,7 @@ namespace VirtualMarket
             _priceIncrement = Math.Round(_priceIncrement, _precision);
 
             double searchBaseMid = _middlePx / _priceIncrement;
-            int baseMid = (int)(searchBaseMid);
+            int baseMid = (int)(searchBaseMid + EPSILON);
             _middlePx = Math.Round(baseMid * _priceIncrement, _precision);
 
             // The top band sits levels bands above the mid, e.g. mid 100.00, levels 30, increment
@@ -247,6 +247,20 @@ namespace VirtualMarket
             }
 
             return _lagger[index].GetLevel();
+        }
+
+        /// <summary>
+        /// The band at index as a PriceLevel: its price, and its volume on the side it holds; an
+        /// empty band keeps Side Trade.
+        /// </summary>
+        public PriceLevel Get(int index)
+        {
+            var band = GetCombined(index);
+            var level = new PriceLevel();
+            level.SetupPrice(band.price, _precision);
+            if (band.Volume != 0)
+                level.UpdateVolume(new MarketUpdate { Price = band.price, Volume = (double)band.Volume, Type = band.Side });
+            return level;
         }
     }
 }
