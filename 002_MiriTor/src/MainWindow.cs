@@ -25,9 +25,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 
 using Shared;
-using BinanceCallback;
-using HullMA;
-using Binance.Net.Objects.Models.Futures.Socket;
 using System.Security.Claims;
 using AutoUpdaterDotNET;
 using Newtonsoft.Json;

@@ -49,12 +49,12 @@ namespace MiriTor.Logger
             log4net.ThreadContext.Properties["source"] = source;
             // Cleared so a value set earlier on this thread is not printed with this event.
             log4net.ThreadContext.Properties["destination"] = "";
-            // A priority outside these four is dropped silently.
+            // SYSTEM, the priority of every connector event, is logged at Info.
             if (priority == LogPriority.Error)
                 log.Error(new MyLog(message, source));
             else if (priority == LogPriority.Warn)
                 log.Warn(new MyLog(message, source));
-            else if (priority == LogPriority.Info)
+            else if (priority == LogPriority.Info || priority == LogPriority.SYSTEM)
                 log.Info(new MyLog(message, source));
             else if (priority == LogPriority.Debug)
                 log.Debug(new MyLog(message, source));
@@ -70,7 +70,7 @@ namespace MiriTor.Logger
                 log.Error(new MyLog(exception.Message, source), exception);
             else if (priority == LogPriority.Warn)
                 log.Warn(new MyLog(exception.Message, source), exception);
-            else if (priority == LogPriority.Info)
+            else if (priority == LogPriority.Info || priority == LogPriority.SYSTEM)
                 log.Info(new MyLog(exception.Message, source), exception);
             else if (priority == LogPriority.Debug)
                 log.Debug(new MyLog(exception.Message, source), exception);

@@ -208,6 +208,11 @@ namespace MiriTor.Settings
             set => activeBroker = value;
         }
         
+        /// <summary>
+        /// No DOM window settings are stored in the settings file, so the list is empty.
+        /// </summary>
+        public IList<Shared.Models.DOMSettings> GetDOMSettings() => new List<Shared.Models.DOMSettings>();
+
         Dictionary<HotKeys, HotKey> ISettingsWPF.HotKeys
         {
             // Returns a new empty dictionary when nothing is loaded, so edits to it are not kept.

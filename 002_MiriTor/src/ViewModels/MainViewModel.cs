@@ -6,7 +6,6 @@ using Shared.Broker;
 using Shared.Common;
 using Shared.Interfaces;
 using Shared.Models;
-using Shared.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -204,6 +203,11 @@ namespace MiriTor.ViewModels
                 if (System.IO.File.Exists(path))
                 {
                     _soundStore.SetSound(soundType, path);
+                    // Volumes are stored from 0 to 100; the sound store takes 1.0 as full level.
+                    if (float.TryParse(_settings.Get(soundType + "Volume"), out float volume))
+                    {
+                        _soundStore.SetVolume(soundType, volume / 100f);
+                    }
                 }
             }
 
@@ -310,8 +314,11 @@ namespace MiriTor.ViewModels
         {
             ContractType parsedType = ContractType.Unknown;
 
-            // Convert marketType string to ContractType enum
-            if (marketType == "FUTURES")
+            // Convert marketType string to ContractType enum; a ContractType name, as
+            // GenerateExchangeContractMap gives, parses as it is.
+            if (Enum.TryParse(marketType, out ContractType namedType))
+                parsedType = namedType;
+            else if (marketType == "FUTURES")
                 parsedType = ContractType.ReverseFutures;
             else if (marketType == "PERPETUAL")
                 parsedType = ContractType.LinearPerpetual;
@@ -562,6 +569,20 @@ namespace MiriTor.ViewModels
         {
             get
             { return _soundStore; }
+        }
+
+        /// <summary>
+        /// Opens the log window, one at a time.
+        /// </summary>
+        public void ShowLogView()
+        {
+            if (_loggerView == null)
+            {
+                _loggerView = new LoggerView(_loggerViewModel);
+                _loggerView.Closed += (s, e) => _loggerView = null;
+            }
+            _loggerView.Show();
+            _loggerView.Activate();
         }
 
         public void OnClosing()

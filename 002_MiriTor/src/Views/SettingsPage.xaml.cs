@@ -54,6 +54,13 @@ namespace MiriTor.Views
             OKX_Password.Password = _settings.Get("APISecret_OKX");
             OKX_PassPhrase.Password = _settings.Get("passPhrase");
 
+            foreach (var hotKey in _settings.HotKeys)
+            {
+                if (FindName(hotKey.Key + "_CheckBox") is CheckBox checkBox)
+                    checkBox.IsChecked = hotKey.Value.IsActive;
+            }
+            LanguageCombo.SelectedValue = MiriTor.Properties.Settings.Default.SelectedLanguage;
+
             LoadBuidAsync(); // 🔥 비동기로 값 가져오기
 
             Unloaded += SettingsPage_Unloaded;
