@@ -35,7 +35,7 @@ namespace MiriTor
     {
         // WebSocket 관련 필드
         private ClientWebSocket? _webSocket;
-        private const string WebSocketUri = "ws://203.0.113.10:6789";
+        private static readonly string WebSocketUri = Properties.Settings.Default.NewsFeedUrl;
 
         // 취소 토큰 소스를 클래스 수준에서 선언하여 모든 메서드에서 접근 가능하도록 함
         private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
@@ -205,7 +205,7 @@ namespace MiriTor
             AutoUpdater.ReportErrors = true;
             AutoUpdater.Mandatory = false;
             AutoUpdater.CheckForUpdateEvent += AutoUpdater_CheckForUpdateEvent;
-            AutoUpdater.Start("https://miritor.example/downloads/updater.xml");
+            AutoUpdater.Start(Properties.Settings.Default.UpdateFeedUrl);
 
             _tokenCheckTimer = new DispatcherTimer();
             _tokenCheckTimer.Interval = TimeSpan.FromMinutes(1);
@@ -217,7 +217,7 @@ namespace MiriTor
             _updateCheckTimer.Interval = TimeSpan.FromMinutes(5);
             _updateCheckTimer.Tick += (s2, ev2) =>
             {
-                AutoUpdater.Start("https://miritor.example/downloads/updater.xml");
+                AutoUpdater.Start(Properties.Settings.Default.UpdateFeedUrl);
             };
             _updateCheckTimer.Start();
         }
@@ -282,7 +282,7 @@ namespace MiriTor
             AutoUpdater.CheckForUpdateEvent -= AutoUpdater_CheckForUpdateEvent;
             AutoUpdater.CheckForUpdateEvent += ManualDownloadAfterCheck;
 
-            AutoUpdater.Start("https://miritor.example/downloads/updater.xml");
+            AutoUpdater.Start(Properties.Settings.Default.UpdateFeedUrl);
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace MiriTor
             {
                 using (var client = new HttpClient())
                 {
-                    string url = "http://203.0.113.10:8000/extend_token?token=" + _jwtToken;
+                    string url = Properties.Settings.Default.AccountServerUrl + "/extend_token?token=" + _jwtToken;
                     HttpResponseMessage response = await client.PostAsync(url, null);
                     if (response.IsSuccessStatusCode)
                     {

@@ -165,7 +165,7 @@ public partial class SplashScreen : Window
                 var loginData = new { email, password };
                 string json = JsonSerializer.Serialize(loginData);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                string url = "http://203.0.113.10:8000/login"; // 서버 IP
+                string url = $"{Properties.Settings.Default.AccountServerUrl}/login"; // 서버 주소
 
                 HttpResponseMessage resp = await client.PostAsync(url, content);
                 if (!resp.IsSuccessStatusCode)
@@ -198,7 +198,7 @@ public partial class SplashScreen : Window
         {
             using (var client = new HttpClient())
             {
-                string url = $"http://203.0.113.10:8000/profile?token={token}";
+                string url = $"{Properties.Settings.Default.AccountServerUrl}/profile?token={token}";
                 HttpResponseMessage resp = await client.GetAsync(url);
                 if (!resp.IsSuccessStatusCode)
                 {

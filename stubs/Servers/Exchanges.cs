@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using Microsoft.AspNetCore.WebUtilities;
 
 public record Listing(string symbol, string contractType, string tickSize, string last, string open, string volume,
     string fundingRate, List<string[]> bids, List<string[]> asks)
@@ -57,23 +58,37 @@ public static class Exchanges
         app.MapGet("/fapi/v1/depth", (string symbol, int? limit) => Find(listings, symbol) is { } l
             ? Results.Ok(new { lastUpdateId = 1, E = Now(), T = Now(), bids = l.bids.Take(limit ?? 500), asks = l.asks.Take(limit ?? 500) })
             : Results.BadRequest(new { code = -1121, msg = "Invalid symbol." }));
-        app.MapGet("/fapi/v2/account", async (HttpRequest request) => await BinanceRefusal(request, keys)
+        app.MapGet("/fapi/v2/account", async (HttpRequest request) => (await BinanceSigned(request, keys)).Refusal
             ?? Results.Ok(new { totalWalletBalance = "0", availableBalance = "0", assets = Array.Empty<object>(), positions = Array.Empty<object>() }));
+
+        var customers = new HashSet<string>();
+        app.MapPost("/fapi/v1/apiReferral/userCustomization", async (HttpRequest request) =>
+        {
+            var (refusal, parameters) = await BinanceSigned(request, keys);
+            var form = QueryHelpers.ParseQuery(parameters);
+            string customerId = form["customerId"], brokerId = form["brokerId"];
+            lock (customers)
+            {
+                if (refusal == null && !customers.Add(customerId))
+                    refusal = Results.BadRequest(new { code = -1102, msg = "This customerId has been registered." });
+            }
+            return refusal ?? Results.Ok(new { customerId, brokerId });
+        });
     }
 
     /// <summary>
     /// Binance signs the query and the form body together: the signature is the hex HMAC-SHA256 of
     /// all the parameters before it.
     /// </summary>
-    public static async Task<IResult> BinanceRefusal(HttpRequest request, IConfiguration keys)
+    static async Task<(IResult Refusal, string Parameters)> BinanceSigned(HttpRequest request, IConfiguration keys)
     {
-        if (request.Headers["X-MBX-APIKEY"] != keys["ApiKey"])
-            return Results.Json(new { code = -2015, msg = "Invalid API-key, IP, or permissions for action." }, statusCode: 401);
         var parameters = request.QueryString.Value.TrimStart('?') + await new StreamReader(request.Body).ReadToEndAsync();
+        if (request.Headers["X-MBX-APIKEY"] != keys["ApiKey"])
+            return (Results.Json(new { code = -2015, msg = "Invalid API-key, IP, or permissions for action." }, statusCode: 401), parameters);
         var at = parameters.LastIndexOf("signature=", StringComparison.Ordinal);
         if (at < 0 || Hex(Hmac(keys["ApiSecret"], parameters[..at].TrimEnd('&'))) != parameters[(at + 10)..])
-            return Results.Json(new { code = -1022, msg = "Signature for this request is not valid." }, statusCode: 400);
-        return null;
+            return (Results.Json(new { code = -1022, msg = "Signature for this request is not valid." }, statusCode: 400), parameters);
+        return (null, parameters);
     }
 
     static IResult ByBit(object result, int retCode = 0, string retMsg = "OK") =>

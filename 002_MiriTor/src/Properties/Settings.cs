@@ -9,6 +9,16 @@ namespace MiriTor.Properties
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
+        // The servers' addresses; App.config may point them elsewhere.
+        [ApplicationScopedSetting, DefaultSettingValue("http://203.0.113.10:8000")]
+        public string AccountServerUrl => (string)this[nameof(AccountServerUrl)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("ws://203.0.113.10:6789")]
+        public string NewsFeedUrl => (string)this[nameof(NewsFeedUrl)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("https://miritor.example/downloads/updater.xml")]
+        public string UpdateFeedUrl => (string)this[nameof(UpdateFeedUrl)];
+
         [UserScopedSetting, DefaultSettingValue("Black")]
         public string ColorMode
         {

@@ -11,7 +11,7 @@ namespace MiriTor.Views;
 public partial class DashboardPage : Page
 {
     private string _token;
-    private const string BASE_URL = "http://203.0.113.10:8000"; // 서버 IP
+    private static readonly string BASE_URL = MiriTor.Properties.Settings.Default.AccountServerUrl; // 서버 주소
 
     public DashboardPage(string token)
     {

@@ -78,7 +78,7 @@ namespace MiriTor.Views
         {
             try
             {
-                string url = $"http://203.0.113.10:8000/profile?token={_jwtToken}";
+                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/profile?token={_jwtToken}";
                 using (HttpClient client = new HttpClient())
                 {
                     HttpResponseMessage response = await client.GetAsync(url);
@@ -166,7 +166,7 @@ namespace MiriTor.Views
                 string bodyString = queryString + "&signature=" + signature;
                 var content = new StringContent(bodyString, Encoding.UTF8, "application/x-www-form-urlencoded");
 
-                string url = "https://fapi.binance.com/fapi/v1/apiReferral/userCustomization";
+                string url = _settings.Get("Url") + "/fapi/v1/apiReferral/userCustomization";
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -198,7 +198,7 @@ namespace MiriTor.Views
         {
             try
             {
-                string url = $"http://203.0.113.10:8000/register_buid?token={_jwtToken}";
+                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/register_buid?token={_jwtToken}";
                 string json = JsonConvert.SerializeObject(new { buid = newBuid });
 
                 using (HttpClient client = new HttpClient())
