@@ -18,6 +18,9 @@ namespace VirtualMarket
         /// </summary>
         public decimal Volume => (askVol != 0 && bidVol != 0) ? 0 : askVol + bidVol;
 
+        /// <summary>
+        /// The side of a band whose Volume is not zero: Offer when it holds ask volume, else Bid.
+        /// </summary>
         public EntryType Side => askVol != 0 ? EntryType.Offer : EntryType.Bid;
 
         public CombinedPriceLevel()
