@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Shared.Broker;
@@ -79,12 +78,7 @@ namespace BinanceFuturesConnector
         {
             // Binance serves only these book sizes: the smallest that holds depth, 1000 at most.
             var limit = DepthLimits.FirstOrDefault(l => l >= depth, DepthLimits[^1]);
-            var book = JsonNode.Parse(await GetAsync($"/fapi/v1/depth?symbol={symbol}&limit={limit}"));
-            return new DepthSnapshot
-            {
-                asks = Levels(book["asks"].Deserialize<List<string[]>>(), EntryType.Offer, depth),
-                bids = Levels(book["bids"].Deserialize<List<string[]>>(), EntryType.Bid, depth)
-            };
+            return Book(JsonNode.Parse(await GetAsync($"/fapi/v1/depth?symbol={symbol}&limit={limit}")), depth);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Shared.Broker;
@@ -86,12 +85,7 @@ namespace OKXConnector
 
         public override async Task<DepthSnapshot> GetDepthSnapshot(string symbol, int depth)
         {
-            var book = (await GetData($"/api/v5/market/books?instId={symbol}&sz={Math.Clamp(depth, 1, MaxDepth)}"))[0];
-            return new DepthSnapshot
-            {
-                asks = Levels(book["asks"].Deserialize<List<string[]>>(), EntryType.Offer, depth),
-                bids = Levels(book["bids"].Deserialize<List<string[]>>(), EntryType.Bid, depth)
-            };
+            return Book((await GetData($"/api/v5/market/books?instId={symbol}&sz={Math.Clamp(depth, 1, MaxDepth)}"))[0], depth);
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Shared.Interfaces;
 using Shared.interfaces;
@@ -96,5 +98,12 @@ namespace Shared.Broker
         /// <summary>Book levels of [price, volume, ...] texts, the best first, to depth.</summary>
         protected static List<MarketUpdate> Levels(IEnumerable<string[]> levels, EntryType type, int depth) =>
             levels.Take(depth).Select(l => new MarketUpdate { Price = Number(l[0]), Volume = Number(l[1]), Type = type }).ToList();
+
+        /// <summary>A book whose "asks" and "bids" are lists of such levels, to depth.</summary>
+        protected static DepthSnapshot Book(JsonNode book, int depth) => new DepthSnapshot
+        {
+            asks = Levels(book["asks"].Deserialize<List<string[]>>(), EntryType.Offer, depth),
+            bids = Levels(book["bids"].Deserialize<List<string[]>>(), EntryType.Bid, depth)
+        };
     }
 }
