@@ -1,6 +1,6 @@
 // Plain stand-ins for the news feed and the update feed. The news feed is a websocket at /news
 // that sends every connected client each item ({headline, summary, coins}) posted to /news; the
-// update feed serves updater.xml.
+// update feed serves updater.xml and the stand-in installer it names.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
@@ -44,5 +44,6 @@ public static class Feeds
         });
 
         app.MapGet("/updater.xml", () => Results.File(Path.Combine(app.Environment.ContentRootPath, "updater.xml"), "text/xml"));
+        app.MapGet("/downloads/MiriTorSetup.cmd", () => Results.File(Path.Combine(app.Environment.ContentRootPath, "MiriTorSetup.cmd"), "application/octet-stream"));
     }
 }
