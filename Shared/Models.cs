@@ -91,7 +91,7 @@ namespace Shared.Models
         public PositionSide positionSide { get; set; }
         public decimal positionAmt { get; set; }
         public double entryPrice { get; set; }
-        public int leverage { get; set; }
+        public double leverage { get; set; }
         public double liquidationPrice { get; set; }
         public double markPrice { get; set; }
         public double unRealizedProfit { get; set; }

@@ -1,6 +1,7 @@
 using Shared.Interfaces;
 using Shared.Models;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ByBitConnector.Models
 {
@@ -256,8 +257,8 @@ namespace ByBitConnector.Models
                 Symbol = symbol,
                 ClientId = orderLinkId,
                 ExchangeId = orderId,
-                Amount = decimal.Parse(qty),
-                Price = double.Parse(price)
+                Amount = decimal.Parse(qty, CultureInfo.InvariantCulture),
+                Price = double.Parse(price, CultureInfo.InvariantCulture)
             };
         }
     }
@@ -326,7 +327,7 @@ namespace ByBitConnector.Models
         public Shared.Models.Position GetPosition()
         {
             var sideResult = side == "Sell" ? PositionSide.Short : PositionSide.Long;
-            var posSize = string.IsNullOrEmpty(size) ? 0 : decimal.Parse(size);
+            var posSize = string.IsNullOrEmpty(size) ? 0 : decimal.Parse(size, CultureInfo.InvariantCulture);
 
             if (sideResult == PositionSide.Short)
             {
@@ -335,13 +336,13 @@ namespace ByBitConnector.Models
 
             return new Shared.Models.Position()
             {
-                entryPrice = string.IsNullOrEmpty(avgPrice) ? 0 : double.Parse(avgPrice),
-                leverage = string.IsNullOrEmpty(leverage) ? 0 : int.Parse(leverage),
-                liquidationPrice = string.IsNullOrEmpty(liqPrice) ? 0 : double.Parse(liqPrice),
-                markPrice = string.IsNullOrEmpty(markPrice) ? 0 : double.Parse(markPrice),
+                entryPrice = string.IsNullOrEmpty(avgPrice) ? 0 : double.Parse(avgPrice, CultureInfo.InvariantCulture),
+                leverage = string.IsNullOrEmpty(leverage) ? 0 : double.Parse(leverage, CultureInfo.InvariantCulture),
+                liquidationPrice = string.IsNullOrEmpty(liqPrice) ? 0 : double.Parse(liqPrice, CultureInfo.InvariantCulture),
+                markPrice = string.IsNullOrEmpty(markPrice) ? 0 : double.Parse(markPrice, CultureInfo.InvariantCulture),
                 positionAmt = posSize,
                 symbol = symbol,
-                unRealizedProfit = string.IsNullOrEmpty(unrealisedPnl) ? 0 : double.Parse(unrealisedPnl),
+                unRealizedProfit = string.IsNullOrEmpty(unrealisedPnl) ? 0 : double.Parse(unrealisedPnl, CultureInfo.InvariantCulture),
                 positionSide = sideResult,
             };
         }
@@ -472,8 +473,8 @@ namespace ByBitConnector.Models
                 Symbol = symbol,
                 ClientId = orderLinkId,
                 ExchangeId = orderId,
-                Amount = decimal.Parse(qty),
-                Price = double.Parse(price)
+                Amount = decimal.Parse(qty, CultureInfo.InvariantCulture),
+                Price = double.Parse(price, CultureInfo.InvariantCulture)
             };
         }
 
@@ -484,8 +485,8 @@ namespace ByBitConnector.Models
         public ExecutionReport GetExecutionreport()
         {
 
-            var orderprice = string.IsNullOrEmpty(price) ? 0 : double.Parse(price);
-            var currentPrice = string.IsNullOrEmpty(this.triggerPrice) ? 0 : double.Parse(this.triggerPrice);
+            var orderprice = string.IsNullOrEmpty(price) ? 0 : double.Parse(price, CultureInfo.InvariantCulture);
+            var currentPrice = string.IsNullOrEmpty(this.triggerPrice) ? 0 : double.Parse(this.triggerPrice, CultureInfo.InvariantCulture);
 
             // A conditional order may come with no limit price. In that case the trigger price
             // stands in, so price "" with triggerPrice "25000" reports Price 25000.
@@ -512,11 +513,11 @@ namespace ByBitConnector.Models
                 Symbol = symbol,
                 ClientId = orderLinkId,
                 ExchangeId = orderId,
-                Amount = string.IsNullOrEmpty(qty) ? decimal.Zero : decimal.Parse(qty),
+                Amount = string.IsNullOrEmpty(qty) ? decimal.Zero : decimal.Parse(qty, CultureInfo.InvariantCulture),
                 Price = orderprice,
-                CumQty = string.IsNullOrEmpty(cumExecQty) ? 0 : double.Parse(cumExecQty),
-                LeavesQty = string.IsNullOrEmpty(leavesQty) ? 0 : double.Parse(leavesQty),
-                AvgPx = string.IsNullOrEmpty(avgPrice) ? 0 : double.Parse(avgPrice),
+                CumQty = string.IsNullOrEmpty(cumExecQty) ? 0 : double.Parse(cumExecQty, CultureInfo.InvariantCulture),
+                LeavesQty = string.IsNullOrEmpty(leavesQty) ? 0 : double.Parse(leavesQty, CultureInfo.InvariantCulture),
+                AvgPx = string.IsNullOrEmpty(avgPrice) ? 0 : double.Parse(avgPrice, CultureInfo.InvariantCulture),
             };
         }
 
@@ -527,19 +528,19 @@ namespace ByBitConnector.Models
         /// </summary>
         public Position GetPosition()
         {
-            var pos_amt = string.IsNullOrEmpty(size) ? decimal.Zero : decimal.Parse(size);
+            var pos_amt = string.IsNullOrEmpty(size) ? decimal.Zero : decimal.Parse(size, CultureInfo.InvariantCulture);
             var sideResult =  side == "Sell" ? PositionSide.Short : PositionSide.Long;
             pos_amt = pos_amt * (sideResult == PositionSide.Short ? -1 : 1 );
 
             return new Position()
             {
-                entryPrice = string.IsNullOrEmpty(entryPrice) ? 0 : double.Parse(entryPrice),
-                leverage = string.IsNullOrEmpty(leverage) ? 0 : int.Parse(leverage),
-                liquidationPrice = string.IsNullOrEmpty(liqPrice) ? 0 : double.Parse(liqPrice),
-                markPrice = string.IsNullOrEmpty(markPrice) ? 0 : double.Parse(markPrice),
+                entryPrice = string.IsNullOrEmpty(entryPrice) ? 0 : double.Parse(entryPrice, CultureInfo.InvariantCulture),
+                leverage = string.IsNullOrEmpty(leverage) ? 0 : double.Parse(leverage, CultureInfo.InvariantCulture),
+                liquidationPrice = string.IsNullOrEmpty(liqPrice) ? 0 : double.Parse(liqPrice, CultureInfo.InvariantCulture),
+                markPrice = string.IsNullOrEmpty(markPrice) ? 0 : double.Parse(markPrice, CultureInfo.InvariantCulture),
                 positionAmt = pos_amt,
                 symbol = symbol,
-                unRealizedProfit = string.IsNullOrEmpty(unrealisedPnl) ? 0 : double.Parse(unrealisedPnl),
+                unRealizedProfit = string.IsNullOrEmpty(unrealisedPnl) ? 0 : double.Parse(unrealisedPnl, CultureInfo.InvariantCulture),
                 positionSide = sideResult
             };
         }

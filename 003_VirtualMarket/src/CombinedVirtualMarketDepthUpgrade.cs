@@ -92,6 +92,12 @@ namespace VirtualMarket
             double startPrice = Math.Round(firstLelPos, _precision);
             _startPrice = startPrice;
 
+            // The band list follows the levels setting, so a rebuild with other settings adds or
+            // drops bands.
+            while (_lagger.Count < Count)
+                _lagger.Add(new LocalPriceLevel());
+            _lagger.RemoveRange(Count, _lagger.Count - Count);
+
             for (int i = 0; i < Count; i++)
             {
                 double price = Math.Round(startPrice - _priceIncrement * i, _precision);
@@ -136,9 +142,9 @@ namespace VirtualMarket
 
 
             if (!centered)
-                _middlePx = _lagger[Count / 2].price;
+                _middlePx = _lagger.ElementAtOrDefault(_lagger.Count / 2)?.price ?? 0;
 
-            // Falls back to the market mid when no band price is set yet.
+            // Falls back to the market mid when no band price is set yet or the bands were cleared.
             if (_middlePx == 0)
                 _middlePx = Math.Round(Market.middle, _precision);
 
@@ -149,8 +155,9 @@ namespace VirtualMarket
 
         public void Update(MarketInfo market, IEnumerable<MarketUpdate> updates, bool fullRefresh, DepthSnapshot? snapshot)
         {
-            // The first market data with no prior mid builds the ladder around the incoming mid.
-            if (Market.middle == 0)
+            // The first market data with no prior mid, or after Clear, builds the ladder around the
+            // incoming mid.
+            if (Market.middle == 0 || _lagger.Count == 0)
                 BuildPriceLine(market.middle);
 
             Market = market;
@@ -163,6 +170,10 @@ namespace VirtualMarket
             {
                 if (snapshot != null)
                 {
+                    // A snapshot replaces the bands' volumes rather than adding to them.
+                    foreach (var band in _lagger)
+                        band.ResetPrice(band.price, _precision);
+
                     foreach (var update in snapshot.Value.asks)
                     {
                         if (update.Price > bottomBoundary)

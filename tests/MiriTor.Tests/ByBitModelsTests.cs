@@ -1,3 +1,4 @@
+using System.Globalization;
 using ByBitConnector.Models;
 using Shared.Models;
 using Xunit;
@@ -52,8 +53,29 @@ public class ByBitModelsTests
         var rest = new RestPosition { side = "Sell", size = "0.5", avgPrice = "", leverage = "10" }.GetPosition();
         var live = new SocketOrderPosReport { side = "Buy", size = "2", entryPrice = "100" }.GetPosition();
 
-        Assert.Equal((-0.5m, PositionSide.Short, 0d, 10), (rest.positionAmt, rest.positionSide, rest.entryPrice, rest.leverage));
-        Assert.Equal((2m, PositionSide.Long, 100d, 0), (live.positionAmt, live.positionSide, live.entryPrice, live.leverage));
+        Assert.Equal((-0.5m, PositionSide.Short, 0d, 10d), (rest.positionAmt, rest.positionSide, rest.entryPrice, rest.leverage));
+        Assert.Equal((2m, PositionSide.Long, 100d, 0d), (live.positionAmt, live.positionSide, live.entryPrice, live.leverage));
+    }
+
+    [Fact]
+    public void ExchangeNumbersReadTheSameUnderACommaCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var rest = new RestPosition { side = "Buy", size = "1.25", avgPrice = "25000.5", leverage = "2.5" }.GetPosition();
+            var live = new SocketOrderPosReport { side = "Sell", size = "0.5", leverage = "12.5" }.GetPosition();
+            var order = new SocketOrderPosReport { orderType = "Limit", price = "99.5", qty = "0.1" }.GetExecutionreport();
+
+            Assert.Equal((1.25m, 25000.5, 2.5), (rest.positionAmt, rest.entryPrice, rest.leverage));
+            Assert.Equal((-0.5m, 12.5), (live.positionAmt, live.leverage));
+            Assert.Equal((99.5, 0.1m), (order.Price, order.Amount));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -96,6 +96,27 @@ public class VirtualMarketTests
         Assert.Equal(5.00, ladder.GetCombined(5).price);
         ladder.Update(ladder.Market, [], false, new DepthSnapshot { asks = [], bids = [U(4.98, 2, EntryType.Bid)] });
         Assert.Equal(2m, ladder.GetCombined(6).Volume);
+
+        ladder.RefreshSettings(new LaggerScaleSettings(8, 5), false);
+        Assert.Equal((16, 5.40, 4.65), (ladder.Count, ladder.GetCombined(0).price, ladder.GetCombined(15).price));
+        ladder.RefreshSettings(Scale, false);
+        Assert.Equal((10, 4.75), (ladder.Count, ladder.GetCombined(10).price));
+    }
+
+    [Fact]
+    public void FullRefreshReplacesVolumesAndAClearedLadderIsRebuilt()
+    {
+        var ladder = Ladder(U(4.33, 4, EntryType.Bid));
+
+        ladder.Update(ladder.Market, [], true, new DepthSnapshot { asks = [], bids = [U(4.33, 3, EntryType.Bid)] });
+        Assert.Equal(3m, ladder.GetCombined(6).Volume);
+
+        ladder.Clear();
+        ladder.Update(new MarketInfo(4.35, 4.35), [], false, new DepthSnapshot { asks = [], bids = [U(4.33, 1, EntryType.Bid)] });
+        Assert.Equal((4.60, 1m), (ladder.GetCombined(0).price, ladder.GetCombined(6).Volume));
+        ladder.Clear();
+        ladder.RefreshSettings(Scale, false);
+        Assert.Equal(4.35, ladder.GetCombined(5).price);
     }
 
     [Fact]
