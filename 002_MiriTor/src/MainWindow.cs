@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.WebSockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -163,7 +164,13 @@ namespace MiriTor
 
             if (_webSocket != null && _webSocket.State == WebSocketState.Open)
             {
-                await _webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Closing", CancellationToken.None);
+                // The close is sent without waiting for the server's answer, and a failing connection
+                // doesn't stop the cleanup below.
+                try
+                {
+                    await _webSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "Closing", CancellationToken.None);
+                }
+                catch (Exception) { }
                 _webSocket.Dispose();
             }
 
@@ -277,8 +284,6 @@ namespace MiriTor
         /// </summary>
         private void BtnCheckUpdate_Click(object sender, RoutedEventArgs e)
         {
-            CleanupBeforeUpdate();
-
             AutoUpdater.CheckForUpdateEvent -= AutoUpdater_CheckForUpdateEvent;
             AutoUpdater.CheckForUpdateEvent += ManualDownloadAfterCheck;
 
@@ -290,6 +295,10 @@ namespace MiriTor
         /// </summary>
         private void ManualDownloadAfterCheck(UpdateInfoEventArgs args)
         {
+            // Only the button's own check downloads; the five-minute checks go back to showing the button.
+            AutoUpdater.CheckForUpdateEvent -= ManualDownloadAfterCheck;
+            AutoUpdater.CheckForUpdateEvent += AutoUpdater_CheckForUpdateEvent;
+
             if (args.Error != null)
             {
                 System.Windows.MessageBox.Show("업데이트 오류: " + args.Error.Message);
@@ -303,6 +312,8 @@ namespace MiriTor
 
             try
             {
+                // The news feed is closed only once an update is there to download.
+                CleanupBeforeUpdate();
                 bool downloadStarted = AutoUpdater.DownloadUpdate(args);
                 if (downloadStarted)
                 {
@@ -375,7 +386,8 @@ namespace MiriTor
             {
                 using (var client = new HttpClient())
                 {
-                    string url = Properties.Settings.Default.AccountServerUrl + "/extend_token?token=" + _jwtToken;
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _jwtToken);
+                    string url = Properties.Settings.Default.AccountServerUrl + "/extend_token";
                     HttpResponseMessage response = await client.PostAsync(url, null);
                     if (response.IsSuccessStatusCode)
                     {
@@ -393,6 +405,7 @@ namespace MiriTor
 
         private async void StartWebSocketClient()
         {
+            _webSocket?.Dispose();
             _webSocket = new ClientWebSocket();
             try
             {
@@ -431,6 +444,8 @@ namespace MiriTor
         private async Task ReceiveMessages()
         {
             byte[] buffer = new byte[4096];
+            // A message larger than the buffer, or sent in fragments, is gathered until its last part.
+            var received = new System.IO.MemoryStream();
             try
             {
                 while (_webSocket.State == WebSocketState.Open && !_cancellationTokenSource.IsCancellationRequested)
@@ -478,8 +493,13 @@ namespace MiriTor
                     }
                     else
                     {
-                        string message = Encoding.UTF8.GetString(buffer, 0, result.Count);
-                        DisplayNews(message);
+                        received.Write(buffer, 0, result.Count);
+                        if (result.EndOfMessage)
+                        {
+                            string message = Encoding.UTF8.GetString(received.ToArray());
+                            received.SetLength(0);
+                            DisplayNews(message);
+                        }
                     }
                     result = null;
                 }

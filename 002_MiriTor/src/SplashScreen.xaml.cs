@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -43,7 +45,14 @@ public partial class SplashScreen : Window
             EmailBox.Text = Properties.Settings.Default.SavedEmail;
 
             // SavedPassword가 저장되어 있다면
-            PasswordBox.Password = Properties.Settings.Default.SavedPassword;
+            // It is kept encrypted for this Windows user (DPAPI); a value that can't be decrypted
+            // leaves the box empty.
+            try
+            {
+                PasswordBox.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(
+                    Convert.FromBase64String(Properties.Settings.Default.SavedPassword), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception) { }
 
             RememberMeCheckBox.IsChecked = true;
         }
@@ -117,7 +126,8 @@ public partial class SplashScreen : Window
             // 체크박스가 ON이면 저장
             Properties.Settings.Default.RememberMe = true;
             Properties.Settings.Default.SavedEmail = email;
-            Properties.Settings.Default.SavedPassword = password;
+            Properties.Settings.Default.SavedPassword = Convert.ToBase64String(
+                ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
         }
         else
         {
@@ -198,7 +208,8 @@ public partial class SplashScreen : Window
         {
             using (var client = new HttpClient())
             {
-                string url = $"{Properties.Settings.Default.AccountServerUrl}/profile?token={token}";
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                string url = $"{Properties.Settings.Default.AccountServerUrl}/profile";
                 HttpResponseMessage resp = await client.GetAsync(url);
                 if (!resp.IsSuccessStatusCode)
                 {

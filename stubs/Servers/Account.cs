@@ -1,6 +1,7 @@
 // Plain stand-in for the MiriTor account server (a sign-in service): the users of users.json, kept
 // in memory; tokens are HS256 JWTs whose exp the client reads.
 using System.IdentityModel.Tokens.Jwt;
+using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
@@ -39,11 +40,12 @@ public static class Account
                 signingCredentials: new SigningCredentials(key, SecurityAlgorithms.HmacSha256)))
         };
 
-        // The user a valid, unexpired token names, else null.
-        User Holder(string token)
+        // The user a valid, unexpired bearer token names, else null.
+        User Holder(HttpRequest request)
         {
             try
             {
+                var token = AuthenticationHeaderValue.Parse(request.Headers.Authorization).Parameter;
                 var principal = handler.ValidateToken(token, new TokenValidationParameters
                 {
                     IssuerSigningKey = key, ValidateIssuer = false, ValidateAudience = false, ClockSkew = TimeSpan.Zero
@@ -58,14 +60,14 @@ public static class Account
 
         app.MapPost("/login", (Login login) => users.FirstOrDefault(u => u.email == login.email && u.password == login.password) is { } user
             ? Results.Ok(Token(user)) : Results.Unauthorized());
-        app.MapGet("/profile", (string token) => Holder(token) is { } user
+        app.MapGet("/profile", (HttpRequest request) => Holder(request) is { } user
             ? Results.Ok(new { user.id, user.email, user.vip, user.uid, user.buid, user.created_at }) : Results.Unauthorized());
-        app.MapGet("/trade_volume_30d", (string token) => Holder(token) is { } user
+        app.MapGet("/trade_volume_30d", (HttpRequest request) => Holder(request) is { } user
             ? Results.Ok(new { user.volume30days }) : Results.Unauthorized());
-        app.MapPost("/extend_token", (string token) => Holder(token) is { } user ? Results.Ok(Token(user)) : Results.Unauthorized());
-        app.MapPost("/register_buid", (string token, Buid body) =>
+        app.MapPost("/extend_token", (HttpRequest request) => Holder(request) is { } user ? Results.Ok(Token(user)) : Results.Unauthorized());
+        app.MapPost("/register_buid", (HttpRequest request, Buid body) =>
         {
-            if (Holder(token) is not { } user)
+            if (Holder(request) is not { } user)
                 return Results.Unauthorized();
             user.buid = body.buid;
             return Results.Ok(new { user.buid });

@@ -29,7 +29,9 @@ namespace MiriTor.Common
                 return;
             if (_audioFiles.ContainsKey(sound))
             {
-                // The old reader is disposed before Init binds the device to the new one.
+                // The device is stopped and the old reader disposed before Init binds the device to
+                // the new one.
+                _sounds[sound].Stop();
                 _audioFiles[sound].Dispose();
                 _audioFiles.Remove(sound);
             }

@@ -49,6 +49,7 @@ namespace MiriTor.Logger
             log4net.ThreadContext.Properties["source"] = source;
             // Cleared so a value set earlier on this thread is not printed with this event.
             log4net.ThreadContext.Properties["destination"] = "";
+            log4net.ThreadContext.Properties["description"] = "";
             // SYSTEM, the priority of every connector event, is logged at Info.
             if (priority == LogPriority.Error)
                 log.Error(new MyLog(message, source));

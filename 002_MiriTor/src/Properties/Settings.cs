@@ -10,7 +10,7 @@ namespace MiriTor.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         // The servers' addresses; App.config may point them elsewhere.
-        [ApplicationScopedSetting, DefaultSettingValue("http://203.0.113.10:8000")]
+        [ApplicationScopedSetting, DefaultSettingValue("https://203.0.113.10:8000")]
         public string AccountServerUrl => (string)this[nameof(AccountServerUrl)];
 
         [ApplicationScopedSetting, DefaultSettingValue("ws://203.0.113.10:6789")]

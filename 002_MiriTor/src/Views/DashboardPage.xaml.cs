@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
@@ -101,7 +102,8 @@ public partial class DashboardPage : Page
         {
             using (var client = new HttpClient())
             {
-                string url = $"{BASE_URL}/profile?token={token}";
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                string url = $"{BASE_URL}/profile";
                 var resp = await client.GetAsync(url);
                 resp.EnsureSuccessStatusCode();
                 string json = await resp.Content.ReadAsStringAsync();
@@ -124,7 +126,8 @@ public partial class DashboardPage : Page
         {
             using (var client = new HttpClient())
             {
-                string url = $"{BASE_URL}/trade_volume_30d?token={token}";
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                string url = $"{BASE_URL}/trade_volume_30d";
                 var resp = await client.GetAsync(url);
                 resp.EnsureSuccessStatusCode();
                 string json = await resp.Content.ReadAsStringAsync();

@@ -13,6 +13,7 @@ using Shared.Broker;
 using System.Threading.Tasks;
 using Shared.interfaces;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using MiriTor.Views;
 using System.Text;
@@ -78,9 +79,10 @@ namespace MiriTor.Views
         {
             try
             {
-                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/profile?token={_jwtToken}";
+                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/profile";
                 using (HttpClient client = new HttpClient())
                 {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _jwtToken);
                     HttpResponseMessage response = await client.GetAsync(url);
                     if (response.IsSuccessStatusCode)
                     {
@@ -198,11 +200,12 @@ namespace MiriTor.Views
         {
             try
             {
-                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/register_buid?token={_jwtToken}";
+                string url = $"{MiriTor.Properties.Settings.Default.AccountServerUrl}/register_buid";
                 string json = JsonConvert.SerializeObject(new { buid = newBuid });
 
                 using (HttpClient client = new HttpClient())
                 {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _jwtToken);
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
                     var response = await client.PostAsync(url, content);
                     return response.IsSuccessStatusCode;
