@@ -244,7 +244,7 @@ namespace ByBitConnector.Models
         /// Maps a REST order onto the shared Order record. Any side other than Sell becomes Buy,
         /// and any type other than Market becomes Limit. qty and price must hold parseable numbers,
         /// because decimal.Parse and double.Parse throw on null or malformed text. They parse with
-        /// the current culture.
+        /// the invariant culture.
         /// </summary>
         public Order GetOrder()
         {
@@ -486,19 +486,19 @@ namespace ByBitConnector.Models
         {
 
             var orderprice = string.IsNullOrEmpty(price) ? 0 : double.Parse(price, CultureInfo.InvariantCulture);
-            var currentPrice = string.IsNullOrEmpty(this.triggerPrice) ? 0 : double.Parse(this.triggerPrice, CultureInfo.InvariantCulture);
+            var triggerPx = string.IsNullOrEmpty(this.triggerPrice) ? 0 : double.Parse(this.triggerPrice, CultureInfo.InvariantCulture);
 
             // A conditional order may come with no limit price. In that case the trigger price
             // stands in, so price "" with triggerPrice "25000" reports Price 25000.
-            if (orderprice == 0 && currentPrice != 0)
+            if (orderprice == 0 && triggerPx != 0)
             {
-                orderprice = currentPrice;
+                orderprice = triggerPx;
             }
 
             OrderType ordertype = orderType == "Market" ? OrderType.Market : OrderType.Limit;
             // Any nonzero trigger overrides the Market or Limit choice made above and reports
             // Stop. This step must stay after that assignment.
-            if(currentPrice!=0)
+            if(triggerPx!=0)
             {
                 ordertype = OrderType.Stop;
             }

@@ -413,9 +413,8 @@ namespace MiriTor
                 UpdateConnectionStatus(true);
                 _ = ReceiveMessages();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 UpdateConnectionStatus(false);
                 await RetryConnection();
             }
@@ -463,9 +462,8 @@ namespace MiriTor
                     {
                         return;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        _ = ex;
                         UpdateConnectionStatus(false);
                         await RetryConnection();
                         return;
@@ -501,7 +499,6 @@ namespace MiriTor
                             DisplayNews(message);
                         }
                     }
-                    result = null;
                 }
             }
             finally

@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Linq;
 using System.Media;
 using System.Windows;
@@ -59,7 +58,7 @@ public partial class NotificationWindow : Window
     private void OpenTickerButton_Click(object sender, RoutedEventArgs e)
     {
         var mainWindow = Application.Current.Windows.OfType<MiriTor.MainWindow>().FirstOrDefault();
-        var viewModel = (mainWindow as FrameworkElement)?.DataContext as MainViewModel;
+        var viewModel = mainWindow?.DataContext as MainViewModel;
 
         if (viewModel != null && !string.IsNullOrEmpty(_ticker))
         {

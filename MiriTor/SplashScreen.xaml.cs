@@ -35,9 +35,6 @@ public partial class SplashScreen : Window
         InitializeComponent();
         DisplayVersion();
 
-        // 색상 모드(다크/라이트) 등 기존 설정
-        var mode = Properties.Settings.Default.ColorMode;
-
         // "RememberMe"가 저장되어 있으면 이메일·비밀번호 자동 채우기
         if (Properties.Settings.Default.RememberMe)
         {

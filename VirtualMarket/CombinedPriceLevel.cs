@@ -7,8 +7,8 @@ namespace VirtualMarket
         /// <summary>
         /// Copyable snapshot of one band; UpdateVolume changes only this copy and returns it.
         /// </summary>
-        private double c;
-        public double price { readonly get => c; private set => c = value; }
+        private double _price;
+        public double price { readonly get => _price; private set => _price = value; }
 
         private decimal askVol = 0;
         private decimal bidVol = 0;

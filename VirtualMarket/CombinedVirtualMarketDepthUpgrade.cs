@@ -48,13 +48,13 @@ namespace VirtualMarket
         /// Snaps a raw price to a band edge: bids round down and offers round up, so e.g. 100.03
         /// with increment 0.05 gives bid 100.00 and offer 100.05.
         /// </summary>
-        public double NormalizePrice(double rowPrice, EntryType side)
+        public double NormalizePrice(double rawPrice, EntryType side)
         {
             // Before the first build the increment is zero; returning 0 avoids dividing by it.
             if (_priceIncrement == 0)
                 return 0;
 
-            double ticks = rowPrice / _priceIncrement;
+            double ticks = rawPrice / _priceIncrement;
             if (side == EntryType.Bid)
                 ticks = Math.Floor(ticks + EPSILON);             // <= для bid - нижняя точка
             else
@@ -74,12 +74,12 @@ namespace VirtualMarket
             _middlePx = middlePx; // middle
 
             // Smallest price step for the precision, e.g. precision 2 gives 0.01.
-            double get0001 = 1d;
+            double tickSize = 1d;
             for (int i = 0; i < _precision; i++)
-                get0001 /= 10.0;
+                tickSize /= 10.0;
 
             // Each band spans combinedLevels ticks, e.g. 0.01 * 5 = 0.05.
-            _priceIncrement = get0001 * _settings.combinedLevels;
+            _priceIncrement = tickSize * _settings.combinedLevels;
             _priceIncrement = Math.Round(_priceIncrement, _precision);
 
             double searchBaseMid = _middlePx / _priceIncrement;
@@ -88,8 +88,8 @@ namespace VirtualMarket
 
             // The top band sits levels bands above the mid, e.g. mid 100.00, levels 30, increment
             // 0.05 gives 101.50.
-            double firstLelPos = (baseMid + _settings.levels) * _priceIncrement;
-            double startPrice = Math.Round(firstLelPos, _precision);
+            double firstLevelPos = (baseMid + _settings.levels) * _priceIncrement;
+            double startPrice = Math.Round(firstLevelPos, _precision);
             _startPrice = startPrice;
 
             // The band list follows the levels setting, so a rebuild with other settings adds or

@@ -21,7 +21,7 @@ namespace VirtualMarket
 
         Instrument Instrument { get; }
 
-        double NormalizePrice(double rowPrice, EntryType side);
+        double NormalizePrice(double rawPrice, EntryType side);
 
         /// <summary>
         /// Обновить значения маркет дэтпа.

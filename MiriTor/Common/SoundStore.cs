@@ -15,10 +15,9 @@ namespace MiriTor.Common
         private readonly Dictionary<SoundsEnum, AudioFileReader> _audioFiles = new();
         public SoundStore()
         {
-            var x = (from SoundsEnum a in Enum.GetValues(typeof(SoundsEnum)) select a).ToList();
-            foreach (var s in x)
+            foreach (SoundsEnum sound in Enum.GetValues(typeof(SoundsEnum)))
             {
-                _sounds.Add(s, new WaveOutEvent());
+                _sounds.Add(sound, new WaveOutEvent());
             }
         }
 

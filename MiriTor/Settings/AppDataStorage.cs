@@ -92,7 +92,7 @@ namespace MiriTor.Settings
 
                 // The static colors map is rebuilt from the merged strings; SaveSettings writes it
                 // back, so it must be set before SaveSettings runs.
-                colors = settingsStore.colors.Select(i => i).ToDictionary(c=>c.Key, c=>Utils.ToMediaColorbyName(c.Value));
+                colors = settingsStore.colors.ToDictionary(c=>c.Key, c=>Utils.ToMediaColorbyName(c.Value));
 
                 SaveSettings();
             }
@@ -115,7 +115,7 @@ namespace MiriTor.Settings
         private void InitializeDefaultSettings()
         {
             settingsStore = GetDefaultSettings();
-            colors = settingsStore.colors.Select(i => i).ToDictionary(c => c.Key, c => Utils.ToMediaColorbyName(c.Value));
+            colors = settingsStore.colors.ToDictionary(c => c.Key, c => Utils.ToMediaColorbyName(c.Value));
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace MiriTor.ViewModels
 
             // A sound is registered only when its stored path points to an existing file. Sounds
             // that are missing keep whatever default SoundStore provides.
-            foreach (SoundsEnum soundType in Enum.GetValues(typeof(SoundsEnum)).Cast<SoundsEnum>())
+            foreach (SoundsEnum soundType in Enum.GetValues(typeof(SoundsEnum)))
             {
                 string path = _settings.Get(soundType.ToString());
                 if (System.IO.File.Exists(path))
@@ -417,17 +417,17 @@ namespace MiriTor.ViewModels
                 {
                     var client = kv.Value;
                     string exchName = client.Name;
-                    var instructList = await client.GetInstruments();
-                    return (exchName, instructList);
+                    var instrumentList = await client.GetInstruments();
+                    return (exchName, instrumentList);
                 }));
 
-                foreach (var (exchName, instructList) in results)
+                foreach (var (exchName, instrumentList) in results)
                 {
                     if (!exchangeInstrMap.ContainsKey(exchName))
                         exchangeInstrMap[exchName] = new List<Instrument>();
 
                     exchangeInstrMap[exchName].Clear();
-                    exchangeInstrMap[exchName].AddRange(instructList);
+                    exchangeInstrMap[exchName].AddRange(instrumentList);
 
                     // The current view is rebuilt only for the exchange and market type last
                     // chosen in LoadInstruments. A null _selectedMarketType means nothing has been

@@ -9,14 +9,13 @@ public class BooleanToVisibilityConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        return value is bool && (bool)value ? Visibility.Collapsed : Visibility.Visible;
+        return value is bool isTrue && isTrue ? Visibility.Collapsed : Visibility.Visible;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is Visibility)
+        if (value is Visibility visibility)
         {
-            Visibility visibility = (Visibility)value;
             return visibility == Visibility.Collapsed;
         }
         return false;

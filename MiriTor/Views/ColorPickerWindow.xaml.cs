@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Media;
 using ColorPicker;
@@ -19,8 +18,7 @@ public partial class ColorPickerWindow : Window
 
     private void OkButton_Click(object sender, RoutedEventArgs e)
     {
-        Color chosen = this.PickerControl.SelectedColor;
-        SelectedColor = chosen;
+        SelectedColor = this.PickerControl.SelectedColor;
         DialogResult = true;
         Close();
     }

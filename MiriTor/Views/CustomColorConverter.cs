@@ -19,9 +19,9 @@ public class CustomColorConverter : IValueConverter
 
         if (value.GetType() == typeof(EntryType))
         {
-            if (value is EntryType et1)
+            if (value is EntryType entryType)
             {
-                switch (et1)
+                switch (entryType)
                 {
                     case EntryType.None:
                         return Brushes.Transparent;

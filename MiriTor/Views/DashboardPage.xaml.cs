@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json;
@@ -43,9 +42,9 @@ public partial class DashboardPage : Page
             EmailTextBlock.Text = profile.email ?? "";
             VipTextBlock.Text = $"VIP {profile.vip}";
             UidTextBlock.Text = $"MiriTor UID: {profile.uid}";
-            string aaa = (string)Application.Current.Resources["Dashboard_CreatedAt"];
+            string createdAtLabel = (string)Application.Current.Resources["Dashboard_CreatedAt"];
 
-            CreatedAtTextBlock.Text = $"{aaa} {profile.created_at:yyyy-MM-dd}";
+            CreatedAtTextBlock.Text = $"{createdAtLabel} {profile.created_at:yyyy-MM-dd}";
         }
 
         // 2) 30일 거래량
@@ -68,9 +67,9 @@ public partial class DashboardPage : Page
 
             string nextVipText = GetNextVipText(profile.vip);
 
-            string bbb = (string)Application.Current.Resources["Dashboard_NextVIPTarget"];
+            string nextVipLabel = (string)Application.Current.Resources["Dashboard_NextVIPTarget"];
 
-            NextVipTargetTextBlock.Text = $"{bbb} {nextVipText}";
+            NextVipTargetTextBlock.Text = $"{nextVipLabel} {nextVipText}";
         }
     }
 

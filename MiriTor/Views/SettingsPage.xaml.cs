@@ -176,8 +176,6 @@ namespace MiriTor.Views
                     client.DefaultRequestHeaders.Add("X-MBX-APIKEY", apiKey);
 
                     var response = await client.PostAsync(url, content);
-                    string resultString = await response.Content.ReadAsStringAsync();
-
                     return response.IsSuccessStatusCode;
                 }
             }
@@ -231,10 +229,10 @@ namespace MiriTor.Views
 
         private void Box_KeyDown(object sender, KeyEventArgs e)
         {
-            var rb = sender as TextBox;
+            var box = sender as TextBox;
 
-            ((SettingsViewModel)DataContext).HotKeyChanged(rb.Name, e.Key);
-            rb.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            ((SettingsViewModel)DataContext).HotKeyChanged(box.Name, e.Key);
+            box.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }
         private void CheckBox_Click(object sender, RoutedEventArgs e)
         {
@@ -258,23 +256,23 @@ namespace MiriTor.Views
         }
         private void Pass_TextChanged(object sender, RoutedEventArgs e)
         {
-            var rb = sender as PasswordBox;
-            switch (rb.Name)
+            var passwordBox = sender as PasswordBox;
+            switch (passwordBox.Name)
             {
                 case "SpotPassword":
-                    BinanceSpotPassword = rb.Password;
+                    BinanceSpotPassword = passwordBox.Password;
                     break;
                 case "FuturesPassword":
-                    BinanceFuturesPassword = rb.Password;
+                    BinanceFuturesPassword = passwordBox.Password;
                     break;
                 case "ByBit_Password":
-                    ByBitPassword = rb.Password;
+                    ByBitPassword = passwordBox.Password;
                     break;
                 case "OKX_Password":
-                    OKXPassword = rb.Password;
+                    OKXPassword = passwordBox.Password;
                     break;
                 case "OKX_PassPhrase":
-                    OKXPassPhrase = rb.Password;
+                    OKXPassPhrase = passwordBox.Password;
                     break;
             };
         }
